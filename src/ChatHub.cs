@@ -27,7 +27,7 @@ namespace WebsiteMVC.Hubs
             // Send the caller an acknowledgement to confirm they have connected.
             var content = await checkAuth();
             var isAuth = "";
-            if (content.isAuth)
+            if (content.isAuth == true)
             {
                 isAuth = "Success";
             }

@@ -1,0 +1,8 @@
+using WebsiteMVC.Models;
+
+namespace WebsiteMVC.Repository.MessageRepository
+{
+    public class MessageRepository : Repository<Message>
+    {
+    }
+}
