@@ -4,6 +4,7 @@ using Microsoft.AspNet.SignalR.Hubs;
 using WebsiteMVC.Models;
 using WebsiteMVC.ViewModels;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -27,7 +28,7 @@ namespace WebsiteMVC.Hubs
             // Send the caller an acknowledgement to confirm they have connected.
             var content = await checkAuth();
             var isAuth = "";
-            if (content.isAuth == true)
+            if (content?.isAuth == true)
             {
                 isAuth = "Success";
             }
@@ -40,7 +41,7 @@ namespace WebsiteMVC.Hubs
             // Add the user to the UserList if they are not there already.
             if (ConnectedUsers.Count(x => x.ConnectionId == id) == 0 && isAuth == "Success")
             {
-                ConnectedUsers.Add(new UserDetail { ConnectionId = id, Fullname = fullname, UserID = userid });
+                ImmutableInterlocked.Update(ref ConnectedUsers, x => x.Add(new UserDetail { ConnectionId = id, Fullname = fullname, UserID = userid }));
             }
 
             var user = ConnectedUsers.Where(u => u.ConnectionId == id).FirstOrDefault();
@@ -49,7 +50,7 @@ namespace WebsiteMVC.Hubs
         public async Task<dynamic> checkAuth()
         {
             System.Net.CookieContainer cookies = new System.Net.CookieContainer();
-            string url = "http://" + Context.Request.Url.Authority + "/Api/CheckAuth";
+            string url = "http://localhost:" + Context.Request.Url.Port + "/Api/CheckAuth";
             Uri uri = new Uri(url);
             // Fetch cookies from current request for Authentication
             foreach (var cookie in Context.RequestCookies)
@@ -112,11 +113,11 @@ namespace WebsiteMVC.Hubs
         {
             var user = ConnectedUsers.FirstOrDefault(x => x.ConnectionId == Context.ConnectionId);
             if (user != null)
-                ConnectedUsers.Remove(user);
+                ImmutableInterlocked.Update(ref ConnectedUsers, x => x.Remove(user));
 
             return base.OnDisconnected(stopCalled);
         }
 
-        public static List<UserDetail> ConnectedUsers = new List<UserDetail>();
+        public static ImmutableList<UserDetail> ConnectedUsers = ImmutableList<UserDetail>.Empty;
     }
 }

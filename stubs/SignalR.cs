@@ -94,9 +94,8 @@ namespace Microsoft.AspNet.SignalR
             }
             connected[parts[0]] = true;
             var method = hub.GetType().GetMethod(parts[1]);
-            var task = method.Invoke(hub, parts.Skip(2).ToArray<object>()) as Task ?? Task.CompletedTask;
-            await task;
-            return "" + method.ReturnType.GetProperty("Result")?.GetValue(task);
+            await (method.Invoke(hub, parts.Skip(2).ToArray<object>()) as Task ?? Task.CompletedTask);
+            return "";
         }
     }
 }
