@@ -96,8 +96,7 @@ namespace WebsiteMVC.Hubs
             newMessage.SessionId = sessionId;
             // update last message of the session
             await dbMessage.Add(newMessage);
-            var chatsessionObj = await dbChatSession.GetChatSessionWithSessionId(sessionId);
-            ChatSession chatsession = chatsessionObj;
+            ChatSession chatsession = await dbChatSession.GetChatSessionWithSessionId(sessionId);
             chatsession.lastMessage = newMessage;
             await dbChatSession.Update(chatsession);
             try
