@@ -6,7 +6,7 @@ namespace WebsiteMVC.Repository
 {
     public class Repository<T>
     {
-        protected readonly IMongoCollection<T> collection = new MongoClient().GetDatabase("WebsiteMVC").GetCollection<T>(typeof(T).Name);
+        protected static readonly IMongoCollection<T> collection = new MongoClient().GetDatabase("WebsiteMVC").GetCollection<T>(typeof(T).Name);
 
         public Task Add(T item)
         {
